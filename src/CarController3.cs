@@ -546,8 +546,8 @@ public class CarController3 : MonoBehaviour {
                 }
             }
 
-            // The Failed state is set last, after the wreck has been set up.
-            GameData.data.ChangeGameState(GameState.Failed);
+            // The GameOver state is set last, after the wreck has been set up.
+            GameData.data.ChangeGameState(GameState.GameOver);
         }
     }
 

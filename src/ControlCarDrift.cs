@@ -41,6 +41,11 @@ public class ControlCarDrift : MonoBehaviour
         skid = GameObject.Find("Skidmarks").GetComponent<SkidMarks>();
         // Holds one entry per wheel, so DrawSkidMarks supports at most four wheels.
         lastSkid = new int[4];
+        // -1 marks that a wheel has no earlier skid segment to join.
+        for (int i = 0; i < lastSkid.Length; i++)
+        {
+            lastSkid[i] = -1;
+        }
     }
 
     /// <summary>

@@ -16,7 +16,8 @@ public enum GameState
     Gameplay,
     GameOver,
     HUD,
-    MainMenu
+    MainMenu,
+    Starting
 }
 
 public enum RewardedPlacement

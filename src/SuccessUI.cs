@@ -138,7 +138,7 @@ public class SuccessUI : MonoBehaviour
         {
             NoThanks_nextlevel.SetActive(false);
         }
-        GameData.data.ShowRewardedVideoAd(RewardedPlacement.RewardedCarUpgrade);
+        GameData.data.ShowRewardedVideoAd(RewardedPlacement.RewardedCarUpgradeByCoins);
     }
 
     public void CallbackFromRewardedVideoSuccess()
