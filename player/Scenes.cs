@@ -180,12 +180,12 @@ public static class Scenes
             int crates = endless && s == 1 ? 2 : 3;
             for (int c = 0; c < crates; c++)
             {
-                var crate = Box<BreakingCrate>("BreakingCrate", stage, "coin", 0, (hazards ? -14 : -8) - 4 * c, Vector3.one);
+                var crate = Box<BreakingCrate>("BreakingCrate", stage, "coin", 0, -24 - 4 * c, Vector3.one);
                 crate.coinSpriteTexture = coinTexture;
                 crate.breakingEffect = effect;
             }
             foreach (var side in new[] { -5f, 5f })
-                Make("Wall", stage, "deadly", x: side).AddComponent<BoxCollider>().size = new Vector3(1, 2, 60);
+                Make("Wall", stage, "deadly", x: side).AddComponent<BoxCollider>().size = new Vector3(1, 2, 100);
         }
 
         Make("Forklift", level, x: 30).AddComponent<ForkliftMove>();

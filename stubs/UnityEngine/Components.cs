@@ -166,9 +166,11 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         float rate;
-        public bool isPlaying { get; private set; }
+        double started = double.NaN;
+        public bool isPlaying => !double.IsNaN(started);
+        public float time => isPlaying ? (float)(World.time - started) : 0f;
         public EmissionModule emission => new EmissionModule(this);
-        public void Play() => isPlaying = true;
+        public void Play() => started = World.time;
 
         public struct EmissionModule
         {
