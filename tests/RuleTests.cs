@@ -72,8 +72,10 @@ public class RuleTests : GameTest
         Frames(60);
         Data.ShowInterstitialAd();
         Assert.Equal(1, Shown());
-        Data.AdShownTimer = 119.99f;
-        Frames(1);
+        Data.AdShownTimer = 119.9f;
+        Data.ShowInterstitialAd();
+        Assert.Equal(1, Shown());
+        Frames(7);
         Data.ShowInterstitialAd();
         Assert.Equal(2, Shown());
     }
