@@ -39,6 +39,10 @@ public static class Player
     public static string State()
     {
         var data = GameData.data;
+        var drift = UnityEngine.Object.FindObjectsOfType<ControlCarDrift>().FirstOrDefault();
+        if (drift != null)
+            return $"scene {World.scene}, frame {World.frameCount}, drift car speed {drift.currentCarSpeed:F2}, turning {drift.currentCarTurningSpeed:F1}, " +
+                $"drift angle {drift.currentDriftAngle:F1}, position {drift.transform.position}, skid marks {SkidMarks.Instance.marks.Count}";
         if (data == null) return $"scene {World.scene}, frame {World.frameCount}, no GameData yet";
         int stages = data.currentStages?.Length ?? 0;
         string position = data.currentCar != null ? data.currentCar.transform.position.ToString() : "none";
