@@ -24,7 +24,6 @@ namespace UnityEngine
     {
         public static float deltaTime => 1f / 60f;
         public static float unscaledDeltaTime => deltaTime;
-        public static float time => (float)World.time;
     }
 
     public static class Input
