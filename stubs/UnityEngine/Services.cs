@@ -133,7 +133,7 @@ namespace UnityEngine
             else if (allowSceneActivation)
             {
                 World.loading = null;
-                World.FinishLoad(scene);
+                World.LoadScene(scene);
                 progress = 1f;
                 isDone = true;
             }
