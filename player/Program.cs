@@ -90,7 +90,7 @@ public static class Player
                     default: Console.WriteLine("unknown command: " + words[0]); break;
                 }
             }
-            catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException || e is NullReferenceException || e is InvalidOperationException)
+            catch (Exception e)
             {
                 Console.WriteLine("error: " + e.Message);
             }
