@@ -110,15 +110,8 @@ public static class Scenes
         controller.myCarIndex = index;
         controller.DrawDebug = false;
 
-        var body = Make("CarBody", car, "car");
-        var box = body.AddComponent<BoxCollider>();
-        box.size = new Vector3(2, 1, 4);
-        box.center = new Vector3(0, 0.5f, 0);
-        var rigidbody = body.AddComponent<Rigidbody>();
-        rigidbody.constraints = RigidbodyConstraints.FreezeAll;
-        rigidbody.useGravity = false;
-        body.AddComponent<CarCollider>();
-        body.AddComponent<MeshRenderer>().materials = new[] { new Material { name = "Paint" } };
+        var body = Box<CarCollider>("CarBody", car, "car", 0, 0, new Vector3(2, 1, 4)).gameObject;
+        body.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeAll;
         Make("Smoke_FX", body, active: false);
         controller.CarBody = body.transform;
 

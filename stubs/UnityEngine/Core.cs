@@ -63,7 +63,7 @@ namespace UnityEngine
         internal bool keptOnLoad, isAsset;
         bool active = true;
         public string tag = "Untagged";
-        public Transform transform { get; internal set; }
+        public Transform transform { get; }
 
         public GameObject() : this("New Game Object") { }
 
