@@ -15,6 +15,8 @@ public static class Player
     public static void Start(int scene, RuntimePlatform platform, string dataFolder)
     {
         World.Reset(dataFolder);
+        Taptic.tapticOn = false;
+        IronSource.Agent = new IronSource();
         Application.platform = platform;
         Scenes.Register();
         World.LoadScene(scene);

@@ -76,7 +76,6 @@ public static class Scenes
             .Select(i => Level("LevelEndless_00" + i, 4, true, coinTexture, effect)).ToArray();
         gameData.celebrationStandPrefab = CelebrationStand();
         gameData.previewCarsObject = Make("PreviewCars");
-        gameData.coinSpriteTextureInstance = coinTexture;
         Sounds(gameDataObject.AddComponent<SoundController>());
 
         Make("Skidmarks").AddComponent<SkidMarks>();
@@ -201,7 +200,6 @@ public static class Scenes
         var fade = Make("FadeScreen", canvas).AddComponent<FadeOut>();
         fade.BGImg = Add<Image>("Background", fade.gameObject);
         fade.LogoBG = Add<Image>("LogoBackground", fade.gameObject);
-        fade.LogoTxt = Label("Logo", fade.gameObject);
         Add<Slider>("ProgressSlider", fade.gameObject);
         ui.mFadeOutScreen = fade.gameObject;
 
@@ -219,7 +217,6 @@ public static class Scenes
             var button = new GameObject("CarButton" + i, typeof(RectTransform)) { tag = "garagebutton" };
             button.transform.parent = ui.mGarageScreen.transform;
             button.transform.localPosition = new Vector3(150 + 250 * (i % 4), 1700 - 250 * (i / 4), 0);
-            ((RectTransform)button.transform).rect = new Rect(0, 0, 200, 200);
             button.AddComponent<CarPreviewBtn>().carIndex = i;
             button.AddComponent<Image>();
         }
@@ -256,9 +253,6 @@ public static class Scenes
         stageSuccess.stageCompleteTxt.gameObject.AddComponent<Shadow>();
         stageSuccess.stageCompleteTxt.gameObject.AddComponent<Outline>();
         stageSuccess.LevelTxt = Label("LevelText", ui.mStageSuccessScreen);
-        stageSuccess.NextStageTxt = Label("NextStageText", ui.mStageSuccessScreen);
-        stageSuccess.LeftDoor = Make("LeftDoor", ui.mStageSuccessScreen);
-        stageSuccess.RightDoor = Make("RightDoor", ui.mStageSuccessScreen);
         var flyBy = Make("FlyBy", ui.mStageSuccessScreen, active: false).AddComponent<FlyByEffect>();
         flyBy.flyByImage = Add<Image>("FlyByImage", flyBy.gameObject);
         stageSuccess.flyByEffect = flyBy.gameObject;

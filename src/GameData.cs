@@ -363,7 +363,7 @@ public class GameData : MonoBehaviour
                 else
                 {
                     var glr = Resources.Load(levelNames[currentLevel], typeof(GameObject));
-                    var newLevelObject = Instantiate(glr, temp.transform.position, temp.transform.rotation) as GameObject;
+                    var newLevelObject = glr != null ? Instantiate(glr, temp.transform.position, temp.transform.rotation) as GameObject : null;
                     // If the named resource does not load, "LevelCity_001" is used instead so the
                     // player still gets a level.
                     if (newLevelObject == null)

@@ -7,7 +7,7 @@ using UnityEngine;
 
 public class IronSource
 {
-    public static IronSource Agent { get; internal set; } = new IronSource();
+    public static IronSource Agent { get; set; } = new IronSource();
 
     bool videoReady = true;
 

@@ -44,7 +44,8 @@ namespace UnityEngine
 
         static T Instantiate<T>(T original, Transform parent, bool posed, Vector3 position, Quaternion rotation) where T : Object
         {
-            if (!(original is GameObject source) || !source) return null;
+            if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
+            if (!(original is GameObject source)) return null;
             var clone = World.Clone(source);
             if (posed)
             {
