@@ -54,9 +54,6 @@ public abstract class GameTest : IDisposable
     protected static T Field<T>(object target, string name) =>
         (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
 
-    protected static void Call(object target, string name, params object[] args) =>
-        target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
-
     protected static AudioSource Sound(string clip) =>
         Camera.main.GetComponentsInChildren<AudioSource>().First(s => s.clip.name == clip);
 

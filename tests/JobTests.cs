@@ -124,7 +124,7 @@ public class JobTests : GameTest
     [Fact]
     public void Job04_StageSuccessFliesByAndReadiesTheNextStage()
     {
-        Boot();
+        Boot(() => Save.CurrentLevel = 1);
         DriveStraight();
         var camera = Find<CameraControl>();
         var text = Find<StageSuccessUI>().stageCompleteTxt;
@@ -139,22 +139,24 @@ public class JobTests : GameTest
         RunUntil(() => { pushed |= camera.pauseFollowing; return Data.gameState == GameState.ReadyToPlay; });
         Assert.True(pushed);
         Assert.False(camera.pauseFollowing);
-        Assert.Equal("FINAL STAGE!", text.text);
+        Assert.Equal("STAGE 2", text.text);
         Assert.Equal((1, 0, 3), (Data.currentStage, Data.collectedCoinsInStage, Data.currentStageCoinTarget));
         Assert.False(Data.currentStages[0].activeSelf);
         Assert.Empty(SkidMarks.Instance.marks);
         Assert.Equal(Vector3.zero, Data.currentCar.transform.position);
         var info = Find<LevelInfoUI>();
-        Assert.Equal("LEVEL 1", info.LevelNumberText.text);
-        Assert.True(info.Stages2.activeSelf && info.CompletedStages2[1].activeSelf);
-        Assert.DoesNotContain("IronSource showInterstitial", logs);
+        Assert.Equal("LEVEL 2", info.LevelNumberText.text);
+        Assert.True(info.Stages3.activeSelf && info.CompletedStages3[1].activeSelf && !info.CompletedStages3[2].activeSelf);
+        Assert.Equal(1, logs.Count(l => l == "IronSource showInterstitial"));
     }
 
     [Fact]
     public void Job05_LevelSuccessCelebratesSavesAndBuildsTheNextLevel()
     {
         Boot();
+        Assert.True(SpinWait.SpinUntil(() => Data.isFirebaseAvailable, 5000));
         ClearLevel();
+        Assert.Equal(1, logs.Count(l => l == "Analytics Level_started level=level_1"));
         var success = Find<SuccessUI>();
         Assert.Equal("LEVEL 1\nSUCCESSFUL!", success.LevelSucceededText.text);
         Assert.Equal(1, Save.CurrentLevel);
@@ -207,7 +209,7 @@ public class JobTests : GameTest
     [Fact]
     public void Job07_HazardsHurtTheCarAndADeadlyWallWrecksIt()
     {
-        Boot();
+        Boot(platform: RuntimePlatform.Android);
         DriveStraight();
         RunUntil(() => Data.gameState == GameState.ReadyToPlay);
         var cone = GameObject.FindGameObjectWithTag("cone");
@@ -225,6 +227,7 @@ public class JobTests : GameTest
         Frames(1);
         Assert.Null(GameObject.FindGameObjectWithTag("explodingbarrel"));
         Assert.True(car.carFire.activeSelf && Sound("explode").isPlaying);
+        Assert.Contains("Taptic Heavy", logs);
         float health = Data.carHealth;
         Frames(10);
         Assert.Equal(health - 0.01f, Data.carHealth, 3);
@@ -279,9 +282,10 @@ public class JobTests : GameTest
         var garage = Find<GarageUI>();
         Assert.True(Data.previewCarsObject.activeSelf);
         Assert.False(garage.monsterCarsLockedText.activeSelf);
-        Frames(3);
         var lockedButton = UnityEngine.Object.FindObjectsOfType<CarPreviewBtn>().First(b => b.carIndex == 20);
-        Assert.Equal(0.5f * Field<Texture2D>(lockedButton, "texture").GetPixel(0, 0).a, Field<Texture2D>(lockedButton, "black_shadow").GetPixel(0, 0).a);
+        lockedButton.backgroundColor = Color.white;
+        Frames(3);
+        Assert.Equal(new Color(0f, 0f, 0f, 0.5f), Field<Texture2D>(lockedButton, "black_shadow").GetPixel(0, 0));
         Assert.Null(Field<Texture2D>(UnityEngine.Object.FindObjectsOfType<CarPreviewBtn>().First(b => b.carIndex == 3), "black_shadow"));
         var lockedCar = Data.GetPreviewCar(20).GetComponentsInChildren<MeshRenderer>().Single();
         Assert.Equal(Color.black, lockedCar.materials[0].GetColor("_Color"));
@@ -395,13 +399,16 @@ public class JobTests : GameTest
     [Fact]
     public void Job16_PropsAndUiEffectsAnimate()
     {
-        Boot();
-        var pulse = GameObject.Find("PlayButton").transform;
+        Start();
+        RunUntil(() => Data != null && Data.gameState == GameState.MainMenu);
+        Frames(1);
         var delayed = GameObject.Find("GarageButton").transform;
+        Assert.Equal(new Vector3(0f, Screen.height, 0f), delayed.position);
+        RunUntil(() => GameObject.Find("FadeScreen") == null);
+        var pulse = GameObject.Find("PlayButton").transform;
         var forklift = Find<ForkliftMove>().transform;
         var windmill = Find<Rotate>().transform;
         var fireworks = Find<RotatingParticleEffect>().particleSystems;
-        Assert.Equal(Vector3.zero, delayed.position);
         Frames(40);
         var playing = fireworks.Select(f => f.time).OrderBy(t => t).ToArray();
         Assert.Equal(0.2f, playing[1] - playing[0], 1);
@@ -416,7 +423,6 @@ public class JobTests : GameTest
         Assert.Equal(turnStart, forklift.localPosition.z);
         Frames(30);
         Assert.True(forklift.localPosition.z < turnStart);
-
     }
 
     [Fact]

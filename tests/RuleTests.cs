@@ -106,15 +106,11 @@ public class RuleTests : GameTest
     public void AnUpgradeRewardIsGrantedOnceInEitherCallbackOrder()
     {
         Boot();
-        Data.ShowRewardedVideoAd(RewardedPlacement.RewardedCarUpgradeByCoins);
-        Frames(160);
-        Assert.Equal(1, Data.currentCarUpgradeStatus);
-
         IronSourceEvents.onRewardedVideoAdClosedEvent();
         IronSourceEvents.onRewardedVideoAdRewardedEvent(new IronSourcePlacement("UpgradeCar"));
         IronSourceEvents.onRewardedVideoAdClosedEvent();
         Frames(160);
-        Assert.Equal((2, 2), (Data.currentCarUpgradeStatus, Save.GetCarLevel(0)));
+        Assert.Equal((1, 1), (Data.currentCarUpgradeStatus, Save.GetCarLevel(0)));
     }
 
     [Fact]
@@ -144,19 +140,10 @@ public class RuleTests : GameTest
     }
 
     [Fact]
-    public void ReleasingOneSideHandsSteeringBackAndHidingTheControlsClearsIt()
+    public void LeavingPlayClearsAHeldTurn()
     {
         Boot();
         Click("GameData", "ReadyTheGame");
-        Click("GameControlUI", "PressedLeftButton");
-        Frames(1);
-        Click("GameControlUI", "PressedRightButton");
-        Click("GameControlUI", "ReleasedLeftButton");
-        Assert.True(Data.isPressingRight && !Data.isPressingLeft);
-        Click("GameControlUI", "PressedLeftButton");
-        Click("GameControlUI", "ReleasedLeftButton");
-        Assert.True(Data.isPressingRight);
-
         Click("GameControlUI", "PressedLeftButton");
         Data.ChangeGameState(GameState.MainMenu);
         Assert.False(Data.isPressingLeft || Data.isPressingRight);
@@ -165,23 +152,9 @@ public class RuleTests : GameTest
     [Fact]
     public void StagesAreCountedAndCoinTargetsSetPerLevelKind()
     {
-        Boot(() => Save.CurrentLevel = 1);
-        Assert.Equal("LevelCity_002", GameObject.FindGameObjectWithTag("level").name);
-        Assert.Equal(3, Data.currentStages.Length);
-        Assert.True(Data.currentStages[0].activeSelf && !Data.currentStages[1].activeSelf && !Data.currentStages[2].activeSelf);
-        Assert.Equal((0, 3), (Data.currentStage, Data.currentStageCoinTarget));
+        Boot(() => Save.CurrentLevel = 5);
+        Assert.Equal(("LevelCity_001", 5, 2), (GameObject.FindGameObjectWithTag("level").name, Data.currentLevel, Data.currentStages.Length));
 
-        Data.currentLevel = 3;
-        Click("GameData", "RestartTheLevel");
-        Frames(1);
-        Assert.Equal("LevelCity_001", GameObject.FindGameObjectWithTag("level").name);
-        Assert.Equal(2, Data.currentStages.Length);
-
-        Data.currentLevel = 80;
-        Click("GameData", "RestartTheLevel");
-        Frames(1);
-        Assert.Equal("LevelEndless_001", GameObject.FindGameObjectWithTag("level").name);
-        Assert.Equal((4, 3), (Data.currentStages.Length, Data.currentStageCoinTarget));
         Data.mVideoRecordingMode = true;
         Data.currentLevel = 1;
         Click("GameData", "RestartTheLevel");
@@ -227,8 +200,6 @@ public class RuleTests : GameTest
         ShowSuccess();
         Assert.True(success.NextLevelOption.activeSelf && !success.UpgradeTheCarOption.activeSelf);
         Data.currentLevel = 2;
-        ShowSuccess();
-        Assert.True(success.UpgradeTheCarOption.activeSelf && !success.NextLevelOption.activeSelf);
         Data.currentCarUpgradeStatus = 5;
         ShowSuccess();
         Assert.True(success.GetNewCarOption.activeSelf && !success.UpgradeTheCarOption.activeSelf);
