@@ -26,7 +26,7 @@ public static class Scenes
         return go;
     }
 
-    static T Add<T>(string name, GameObject parent, bool active = true) where T : Component => Make(name, parent, active: active).AddComponent<T>();
+    static T Add<T>(string name, GameObject parent) where T : Component => Make(name, parent).AddComponent<T>();
 
     static T Box<T>(string name, GameObject parent, string tag, float x, float z, Vector3 size) where T : Component
     {
@@ -187,7 +187,7 @@ public static class Scenes
         return World.Asset(level);
     }
 
-    static Text Label(string name, GameObject parent, bool active = true) => Add<Text>(name, parent, active);
+    static Text Label(string name, GameObject parent) => Add<Text>(name, parent);
 
     static GameObject[] Markers(string name, GameObject parent, int count) =>
         Enumerable.Range(0, count).Select(i => Make(name + i, parent, active: false)).ToArray();

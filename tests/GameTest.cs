@@ -57,13 +57,19 @@ public abstract class GameTest : IDisposable
     protected static AudioSource Sound(string clip) =>
         Camera.main.GetComponentsInChildren<AudioSource>().First(s => s.clip.name == clip);
 
-    // Readies the loaded stage, taps the left button and drives straight until the state changes.
-    protected static void DriveStraight()
+    // Readies the loaded stage and taps the left button: the car sets off straight ahead.
+    protected static void StartStraight()
     {
         Click("GameData", "ReadyTheGame");
         Click("GameControlUI", "PressedLeftButton");
         Frames(1);
         Click("GameControlUI", "ReleasedLeftButton");
+    }
+
+    // Drives straight until the state changes.
+    protected static void DriveStraight()
+    {
+        StartStraight();
         RunUntil(() => Data.gameState != GameState.Playing);
     }
 

@@ -100,10 +100,7 @@ public class JobTests : GameTest
     public void Job03_EachCrateGivesOneCoinOnceAndTheLastEndsTheStage()
     {
         Boot();
-        Click("GameData", "ReadyTheGame");
-        Click("GameControlUI", "PressedLeftButton");
-        Frames(1);
-        Click("GameControlUI", "ReleasedLeftButton");
+        StartStraight();
         RunUntil(() => Data.coins == 1);
         Assert.Equal(1, Data.collectedCoinsInStage);
         Assert.True(Sound("boxshatter").isPlaying);
@@ -213,10 +210,7 @@ public class JobTests : GameTest
         DriveStraight();
         RunUntil(() => Data.gameState == GameState.ReadyToPlay);
         var cone = GameObject.FindGameObjectWithTag("cone");
-        Click("GameData", "ReadyTheGame");
-        Click("GameControlUI", "PressedLeftButton");
-        Frames(1);
-        Click("GameControlUI", "ReleasedLeftButton");
+        StartStraight();
         RunUntil(() => Data.carHealth < 1f);
         Assert.Equal(0.95f, Data.carHealth, 3);
         Assert.NotEqual(Vector3.zero, cone.GetComponent<Rigidbody>().velocity);
