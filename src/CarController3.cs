@@ -332,13 +332,13 @@ public class CarController3 : MonoBehaviour {
     public void SetCarUpgradeAccordingToValueIfNotCorrect() {
 
         int carLevel = LocalDataManager.Instance.GetCarLevel(myCarIndex);
-        // Unlike SetCarUpgrade, this looks up the entry at index carLevel itself.
+        // As in SetCarUpgrade, level n is shown by the entry at index n − 1.
         print("correctlevel " + carLevel);
 
         if (upgradeLevels != null) {
-            if (upgradeLevels.Length > carLevel) {
-                if (carLevel >= 0) {
-                    if (upgradeLevels[carLevel].activeSelf == false) {
+            if (upgradeLevels.Length >= carLevel) {
+                if (carLevel >= 1) {
+                    if (upgradeLevels[carLevel - 1].activeSelf == false) {
                         SetCarUpgrade(carLevel);
                     }
                 }
@@ -419,6 +419,8 @@ public class CarController3 : MonoBehaviour {
 
         if (FrontWheels != null) {
             for (int i = 0; i < FrontWheels.Length; i++) {
+                // The shared angle advances once a frame, on the first wheel; the others follow it.
+                if (i > 0) { FrontWheels[i].localEulerAngles = FrontWheels[0].localEulerAngles; continue; }
 
                 if (turningleft) {
                     //intialise the turning of the front wheels to start from the right hand angle!
@@ -581,7 +583,7 @@ public class CarController3 : MonoBehaviour {
                         mats[i].shader = Shader.Find("_Color");
                         mats[i].SetColor("_Color", Color.black);
                         mats[i].shader = Shader.Find("Specular");
-                        mats[i].SetColor("SpecColor", Color.black);
+                        mats[i].SetColor("_SpecColor", Color.black);
                         mats[i].SetFloat("_Shininess", 1f);
                     }
                 }

@@ -83,7 +83,7 @@ public class ControlCarDrift : MonoBehaviour
             pressingLeft = false;
             TurnKeyReset();
         }
-        else if (Input.GetKeyUp("d"))
+        if (Input.GetKeyUp("d"))
         {
             print("d key was released");
             pressingRight = false;

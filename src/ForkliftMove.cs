@@ -29,7 +29,7 @@ public class ForkliftMove : MonoBehaviour
             if (runningPosX >= moveForward)
             {
                 turn180 = true;
-                targetAngles = transform.eulerAngles + new Vector3(0, 180f, 0);
+                targetAngles = transform.eulerAngles + new Vector3(0, transform.eulerAngles.y < 180f ? 180f : -180f, 0);
                 runningPosX = moveForward;
             }
             transform.localPosition = origPos + Vector3.forward * runningPosX;
@@ -40,7 +40,7 @@ public class ForkliftMove : MonoBehaviour
             if (runningPosX <= 0f)
             {
                 turn180 = true;
-                targetAngles = transform.eulerAngles + new Vector3(0, 180f, 0);
+                targetAngles = transform.eulerAngles + new Vector3(0, transform.eulerAngles.y < 180f ? 180f : -180f, 0);
                 runningPosX = 0f;
             }
             transform.localPosition = origPos + Vector3.forward * runningPosX;
@@ -56,8 +56,8 @@ public class ForkliftMove : MonoBehaviour
         }
         else
         {
-            // Ends the turn within 5 degrees and snaps to the target. A target of 360 or more can
-            // read differently once set, because eulerAngles y stays within 0–360.
+            // Ends the turn within 5 degrees and snaps to the target. The target is kept within
+            // 0–360, where eulerAngles y is read back, by turning back from above 180 degrees.
             if (Mathf.Abs(transform.eulerAngles.y - targetAngles.y) < 5f)
             {
                 turn180 = false;
@@ -67,7 +67,7 @@ public class ForkliftMove : MonoBehaviour
             else
             {
                 // Lerps the raw Euler angles instead of using shortest-path rotation, so this
-                // relies on the target being 180 degrees ahead.
+                // relies on the target being 180 degrees ahead or behind.
                 transform.eulerAngles = Vector3.Lerp(transform.eulerAngles, targetAngles, smooth * Time.deltaTime);
             }
         }

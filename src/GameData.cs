@@ -1015,7 +1015,7 @@ public class GameData : MonoBehaviour
 
     public void IncreaseCoins(int amount = 1)
     {
-        coins++;
+        coins += amount;
     }
 
     public bool hasReleasedFirstPress = false;

@@ -59,6 +59,7 @@ public class ShowText : MonoBehaviour
     {
         DeleteSideTextsIfAlive();
 
+        fading = false;
         textComponent.color = new UnityEngine.Color(1, 1, 1, 0);
         mSideText1 = Instantiate(gameObject, transform);
         // The copy carries this component too, so disable it to keep the copy from running its own

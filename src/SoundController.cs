@@ -271,9 +271,12 @@ public class SoundController : MonoBehaviour {
 	public void PlayEngineIdleSound(int index = 0) {
 		if(this.engineIdleSource != null && this.engineIdleSource.Length > index && LocalDataManager.Instance.SoundOn)
 		{
-			if(this.engineSource != null && this.engineSource[index].isPlaying)
+			if(this.engineSource != null && this.engineSource.Length > index && this.engineSource[index].isPlaying)
 			{
 				this.engineSource[index].Stop();
+			}
+			if(this.engineLowGasSource != null && this.engineLowGasSource.Length > index && this.engineLowGasSource[index].isPlaying) {
+				this.engineLowGasSource[index].Stop();
 			}
 			this.engineIdleSource[index].volume = 0.7f;
 			this.engineIdleSource[index].Play();
@@ -283,10 +286,10 @@ public class SoundController : MonoBehaviour {
 	public void PlayEngineSound(int index = 0) {
 		if(this.engineSource != null && this.engineSource.Length > index && LocalDataManager.Instance.SoundOn)
 		{
-			if(this.engineIdleSource != null && this.engineIdleSource[index].isPlaying) {
+			if(this.engineIdleSource != null && this.engineIdleSource.Length > index && this.engineIdleSource[index].isPlaying) {
 				this.engineIdleSource[index].Stop();
 			}
-			if(this.engineLowGasSource != null && this.engineLowGasSource[index].isPlaying) {
+			if(this.engineLowGasSource != null && this.engineLowGasSource.Length > index && this.engineLowGasSource[index].isPlaying) {
 				this.engineLowGasSource[index].Stop();
 			}
 			this.engineSource[index].volume = 0.2f;
@@ -312,10 +315,10 @@ public class SoundController : MonoBehaviour {
 	public void PlayEngineLowGasSound(int index = 0) {
 		if(this.engineLowGasSource != null && this.engineLowGasSource.Length > index && LocalDataManager.Instance.SoundOn)
 		{
-			if(this.engineIdleSource != null && this.engineIdleSource[index].isPlaying) {
+			if(this.engineIdleSource != null && this.engineIdleSource.Length > index && this.engineIdleSource[index].isPlaying) {
 				this.engineIdleSource[index].Stop();
 			}
-			if(this.engineSource != null && this.engineSource[index].isPlaying) {
+			if(this.engineSource != null && this.engineSource.Length > index && this.engineSource[index].isPlaying) {
 				this.engineSource[index].Stop();
 			}
 			this.engineLowGasSource[index].volume = 0.15f;

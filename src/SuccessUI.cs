@@ -66,6 +66,7 @@ public class SuccessUI : MonoBehaviour
             if (NoThanks_nextlevel != null)
             {
                 runningTime = 0f;
+                upgradeCarPressed = false;
                 NoThanks_nextlevel.SetActive(false);
             }
 

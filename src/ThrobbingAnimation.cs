@@ -13,7 +13,8 @@ public class ThrobbingAnimation : MonoBehaviour
     }
 
     /// <summary>
-    /// Start and OnEnable both run on first activation, so two tweens are requested then.
+    /// Start and OnEnable both run on first activation; each request first stops the object's
+    /// earlier tween, so only one pulse runs.
     /// </summary>
     private void OnEnable()
     {
@@ -26,6 +27,7 @@ public class ThrobbingAnimation : MonoBehaviour
         ht.Add("amount", new Vector3(0.15f, 0.15f, 0f));
         ht.Add("time", 1.5f);
         ht.Add("loopType", "loop");
+        iTween.Stop(this.gameObject);
         iTween.PunchScale(this.gameObject, ht);
     }
 }

@@ -30,6 +30,12 @@ public class iTween : MonoBehaviour
         foreach (var tween in FindObjectsOfType<iTween>()) tween.End();
     }
 
+    // Ends the object's tweens, as Stop() does.
+    public static void Stop(GameObject target)
+    {
+        foreach (var tween in target.GetComponents<iTween>()) tween.End();
+    }
+
     static iTween Launch(GameObject target, Kind kind, Hashtable args)
     {
         // Another scale tween already running on the object keeps the scale it started from.
@@ -47,6 +53,7 @@ public class iTween : MonoBehaviour
     void End()
     {
         if (kind != Kind.Move) transform.localScale = baseScale;
+        enabled = false;
         Destroy(this);
     }
 

@@ -408,6 +408,7 @@ public class JobTests : GameTest
         Assert.Equal(0.2f, playing[1] - playing[0], 1);
         Assert.Equal(0.2f, playing[2] - playing[1], 1);
         Assert.NotEqual(Vector3.one, pulse.localScale);
+        Assert.Single(pulse.gameObject.GetComponents<iTween>());
         Assert.NotEqual(0f, windmill.eulerAngles.y);
         Frames(30);
         Assert.Equal(Vector3.zero, delayed.position);
@@ -417,6 +418,8 @@ public class JobTests : GameTest
         Assert.Equal(turnStart, forklift.localPosition.z);
         Frames(30);
         Assert.True(forklift.localPosition.z < turnStart);
+        forklift.eulerAngles = new Vector3(0f, 270f, 0f);
+        RunUntil(() => Mathf.Abs(forklift.eulerAngles.y - 90f) < 0.01f);
     }
 
     [Fact]

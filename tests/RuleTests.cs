@@ -204,6 +204,13 @@ public class RuleTests : GameTest
         ShowSuccess();
         Assert.True(success.GetNewCarOption.activeSelf && !success.UpgradeTheCarOption.activeSelf);
         Data.currentCarUpgradeStatus = 0;
+        ShowSuccess();
+        IronSource.Agent.SetRewardedVideoAvailable(false);
+        Click("SuccessUI", "UpgradeCarPressed");
+        IronSource.Agent.SetRewardedVideoAvailable(true);
+        ShowSuccess();
+        Frames(121);
+        Assert.True(success.UpgradeTheCarOption.activeSelf && success.NoThanks_nextlevel.activeSelf);
         IronSource.Agent.SetRewardedVideoAvailable(false);
         ShowSuccess();
         Assert.True(success.NextLevelOption.activeSelf);
@@ -243,6 +250,7 @@ public class RuleTests : GameTest
         sound.PlayEngineLowGasSound();
         Assert.True(Sound("enginelowgas0").isPlaying && !Sound("engine0").isPlaying);
         sound.PlayEngineIdleSound();
+        Assert.True(Sound("engineidle0").isPlaying && !Sound("enginelowgas0").isPlaying);
         sound.PlayEngineSound();
         Assert.True(Sound("engine0").isPlaying && !Sound("engineidle0").isPlaying && !Sound("enginelowgas0").isPlaying);
         sound.PlayCarhitSound();
