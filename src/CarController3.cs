@@ -243,19 +243,19 @@ public class CarController3 : MonoBehaviour {
 
 
         if (upgradeFocusEffectPrefab != null) {
-            upgradeFocusEffect = Instantiate(upgradeFocusEffectPrefab, transform.position, transform.rotation) as GameObject;
+            upgradeFocusEffect = Instantiate(upgradeFocusEffectPrefab, transform.position, transform.rotation);
             upgradeFocusEffect.transform.parent = transform;
         }
 
 
         if (upgradedDoneEffectPrefab != null) {
-            GameObject upgradedEffect = Instantiate(upgradedDoneEffectPrefab, transform.position, transform.rotation) as GameObject;
+            GameObject upgradedEffect = Instantiate(upgradedDoneEffectPrefab, transform.position, transform.rotation);
             upgradedEffect.transform.parent = transform;
         }
 
 
         if (upgradedSmokeEffectPrefab != null) {
-            GameObject upgradedSmokeEffect = Instantiate(upgradedSmokeEffectPrefab, transform.position, transform.rotation) as GameObject;
+            GameObject upgradedSmokeEffect = Instantiate(upgradedSmokeEffectPrefab, transform.position, transform.rotation);
             upgradedSmokeEffect.transform.parent = transform;
             upgradedSmokeEffect.transform.localEulerAngles = new Vector3(-90, 0, 0);
         }
@@ -1032,8 +1032,8 @@ public class CarController3 : MonoBehaviour {
 
         for (int i = 0; i < iterations; i++) {
             // 100 segments of the circle on the horizontal plane, drawn as debug lines only.
-            Vector3 currentPoint = Helpers.Rotate(radiusDirection, ((float)(i) / (float)iterations) * 360.0f);
-            Vector3 nextPoint = Helpers.Rotate(radiusDirection, (float)(i + 1) / (float)iterations * 360.0f);
+            Vector3 currentPoint = Helpers.Rotate(radiusDirection, ((float)i / iterations) * 360.0f);
+            Vector3 nextPoint = Helpers.Rotate(radiusDirection, (float)(i + 1) / iterations * 360.0f);
             Debug.DrawLine(position + currentPoint, position + nextPoint);
         }
     }

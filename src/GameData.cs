@@ -237,7 +237,7 @@ public class GameData : MonoBehaviour
             // The new car takes the pose of the scene's "carmain" placeholder. That placeholder is
             // destroyed, so this only works once per placeholder and does nothing if none is
             // tagged.
-            currentCar = GameObject.Instantiate(carPrefabs[currentCarIndex], temp.transform.position, temp.transform.rotation) as GameObject;
+            currentCar = GameObject.Instantiate(carPrefabs[currentCarIndex], temp.transform.position, temp.transform.rotation);
             carHealth = 1.0f;
 
             if (OriginalCarTransform != null)
@@ -346,7 +346,7 @@ public class GameData : MonoBehaviour
                 if (levelNames.Length <= currentLevel || mVideoRecordingMode == true)
                 {
                     int index = currentLevel % endlessLevelPrefabs.Length;
-                    var newLevelObject = Instantiate(endlessLevelPrefabs[index], temp.transform.position, temp.transform.rotation) as GameObject;
+                    var newLevelObject = Instantiate(endlessLevelPrefabs[index], temp.transform.position, temp.transform.rotation);
                     if (newLevelObject != null)
                     {
                         Debug.Log("new level instantiation successful");
@@ -541,7 +541,7 @@ public class GameData : MonoBehaviour
                     Destroy(currentCar);
                 }
 
-                currentCar = GameObject.Instantiate(carPrefabs[currentCarIndex], OriginalCarTransform.transform.position, OriginalCarTransform.transform.rotation) as GameObject;
+                currentCar = GameObject.Instantiate(carPrefabs[currentCarIndex], OriginalCarTransform.transform.position, OriginalCarTransform.transform.rotation);
                 carHealth = 1.0f;
 
 
@@ -761,7 +761,7 @@ public class GameData : MonoBehaviour
                 {
                     // Preview cars are spaced 30 units apart on the X axis so they do not overlap.
                     // They are untagged so lookups for "carmain" skip them.
-                    previewCarObjects[i] = GameObject.Instantiate((GameObject)carPrefabs[i], new Vector3(30 * i, 0, 0), new Quaternion(0, 0, 0, 0)) as GameObject;
+                    previewCarObjects[i] = GameObject.Instantiate(carPrefabs[i], new Vector3(30 * i, 0, 0), new Quaternion(0, 0, 0, 0));
                     previewCarObjects[i].tag = "Untagged";
                     previewCarObjects[i].GetComponent<CarController3>().amIGalleryCar = true;
                     previewCarObjects[i].transform.parent = previewCarsObject.transform;
@@ -782,7 +782,7 @@ public class GameData : MonoBehaviour
         {
             if (previewCarObjects[index] == null)
             {
-                previewCarObjects[index] = GameObject.Instantiate((GameObject)carPrefabs[index], new Vector3(30 * index, 0, 0), new Quaternion(0, 0, 0, 0)) as GameObject;
+                previewCarObjects[index] = GameObject.Instantiate(carPrefabs[index], new Vector3(30 * index, 0, 0), new Quaternion(0, 0, 0, 0));
                 previewCarObjects[index].tag = "Untagged";
                 previewCarObjects[index].GetComponent<CarController3>().amIGalleryCar = true;
             }
@@ -917,7 +917,7 @@ public class GameData : MonoBehaviour
     {
         if (celebrationStandPrefab != null)
         {
-            celebrationStand = GameObject.Instantiate((GameObject)celebrationStandPrefab, currentCar.transform.position, currentCar.transform.rotation) as GameObject;
+            celebrationStand = GameObject.Instantiate(celebrationStandPrefab, currentCar.transform.position, currentCar.transform.rotation);
             currentCar.transform.parent = celebrationStand.transform;
         }
     }
