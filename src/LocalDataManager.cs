@@ -310,8 +310,7 @@ public class LocalDataManager : MonoBehaviour
     {
         get
         {
-            string fileName = "/data.dat";
-            return fileName;
+            return "/data.dat";
         }
     }
 

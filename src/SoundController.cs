@@ -85,23 +85,18 @@ public class SoundController : MonoBehaviour {
 
 	void Start() {
 		if(crashSFX != null){
-			this.crashSource = new AudioSource();
 			this.crashSource = CreateSFXSource(crashSFX, false, null, 255, 1.0f);
 		}
 		if(explodeSFX != null){
-			this.explodeSource = new AudioSource();
 			this.explodeSource = CreateSFXSource(explodeSFX, false, null, 255, 1.0f);
 		}
 		if(boxShatterSFX != null){
-			this.boxShatterSource = new AudioSource();
 			this.boxShatterSource = CreateSFXSource(boxShatterSFX, false, null, 255, 1.0f);
 		}
 		if(CoinSFX != null){
-			this.coinSource = new AudioSource();
 			this.coinSource = CreateSFXSource(CoinSFX, false, null, 255, 1.0f);
 		}
 		if(skidSFX != null){
-			this.skidSource = new AudioSource();
 			this.skidSource = CreateSFXSource(skidSFX, true, null, 255, 1.0f);
 		}
 		// Each source array is either left null or filled one source per clip. So a non-null array
