@@ -101,7 +101,7 @@ public class LocalDataManager : MonoBehaviour
         get
         {
             // Fixed car count; saved arrays shorter than this are padded in carLevels.
-            return 24;
+            return GameData.NumberOfCars;
         }
     }
 
