@@ -4,7 +4,7 @@ using UnityEngine.UI;
 public class GameControlUI : MonoBehaviour
 {
     float fadeOutDelta = 0.02f;
-    float shownTutorialImagesMs = 0f;
+    float shownTutorialImagesSeconds = 0f;
     public GameObject[] TutorialImg = null;
     Image[] TutorialImages1 = null;
     Image[] TutorialImages2 = null;
@@ -90,9 +90,8 @@ public class GameControlUI : MonoBehaviour
 
     public void ResetGameControlUI()
     {
-        // Despite the name, this counter accumulates seconds from Time.deltaTime; the objective
-        // starts fading after 2 and the tutorial after 3.
-        shownTutorialImagesMs = 0f;
+        // The objective starts fading after 2 seconds and the tutorial after 3.
+        shownTutorialImagesSeconds = 0f;
         isConstantRightPress = false;
         isConstantLeftPress = false;
 
@@ -114,10 +113,10 @@ public class GameControlUI : MonoBehaviour
         if (objectiveText != null)
         {
             //Set the objective text
-            GameObject stackableBall = GameObject.Find("BreakingCrate");
+            GameObject breakingCrate = GameObject.Find("BreakingCrate");
             // The objective text depends on whether an object named BreakingCrate exists in the
             // scene.
-            if (stackableBall != null)
+            if (breakingCrate != null)
                 objectiveText.text = "Break all the\nboxes!";
             else
                 objectiveText.text = "Collect all the\ncoins!";
@@ -131,8 +130,8 @@ public class GameControlUI : MonoBehaviour
         if (GameData.data.gameState == GameState.Playing)
         {
             //Set the fade out on the tutorial in the beggining of the game
-            shownTutorialImagesMs += Time.deltaTime;
-            if (shownTutorialImagesMs > 3 && TutorialImages1 != null && TutorialImages1.Length > 0)
+            shownTutorialImagesSeconds += Time.deltaTime;
+            if (shownTutorialImagesSeconds > 3 && TutorialImages1 != null && TutorialImages1.Length > 0)
             {
                 for (int i = 0; i < TutorialImages1.Length; i++)
                 {
@@ -148,7 +147,7 @@ public class GameControlUI : MonoBehaviour
             }
 
             //Set the fade out on the objective text in the beggining of the game
-            if (shownTutorialImagesMs > 2f && objectiveText != null && objectiveText.color.a > 0)
+            if (shownTutorialImagesSeconds > 2f && objectiveText != null && objectiveText.color.a > 0)
             {
                 objectiveText.color = new Color(1f, 1f, 1f, objectiveText.color.a - fadeOutDelta);
                 // Clamps to zero so the alpha > 0 check ends the fade.
