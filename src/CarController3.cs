@@ -749,7 +749,7 @@ public class CarController3 : MonoBehaviour {
                             Transform _ = ThisTransform;
                             // The getter also stores the field, so the wheel spin below uses this
                             // same frame's speed.
-                            float mSpeed = Speed;
+                            float speed = Speed;
 
 
                             UpdateMonsterWheelTurning();
@@ -1004,7 +1004,7 @@ public class CarController3 : MonoBehaviour {
                                 if (!successCelebrationStarted) {
                                     // Outside a drift the car moves straight at this frame's
                                     // speed.
-                                    Position = Position + Forward.normalized * mSpeed * DeltaTime;
+                                    Position = Position + Forward.normalized * speed * DeltaTime;
                                 }
                             }
 
