@@ -228,16 +228,16 @@ public class GameData : MonoBehaviour
 
     public void ChangeTheCar()
     {
-        GameObject temp;
-        temp = GameObject.FindGameObjectWithTag("carmain");
-        if (temp != null)
+        GameObject carPlaceholder;
+        carPlaceholder = GameObject.FindGameObjectWithTag("carmain");
+        if (carPlaceholder != null)
         {
             Debug.Log("CreateTheCar enter 3");
 
             // The new car takes the pose of the scene's "carmain" placeholder. That placeholder is
             // destroyed, so this only works once per placeholder and does nothing if none is
             // tagged.
-            currentCar = GameObject.Instantiate(carPrefabs[currentCarIndex], temp.transform.position, temp.transform.rotation);
+            currentCar = GameObject.Instantiate(carPrefabs[currentCarIndex], carPlaceholder.transform.position, carPlaceholder.transform.rotation);
             carHealth = 1.0f;
 
             if (OriginalCarTransform != null)
@@ -248,10 +248,10 @@ public class GameData : MonoBehaviour
             // Stores the spawn pose in its own object, so ResetTheCar can respawn the car there
             // after the placeholder is gone.
             OriginalCarTransform = new GameObject();
-            OriginalCarTransform.transform.position = temp.transform.position;
-            OriginalCarTransform.transform.rotation = temp.transform.rotation;
+            OriginalCarTransform.transform.position = carPlaceholder.transform.position;
+            OriginalCarTransform.transform.rotation = carPlaceholder.transform.rotation;
 
-            Destroy(temp);
+            Destroy(carPlaceholder);
 
             //We need to notify the camera and the collider about the new car object, or it won't follow it!
             CarController3 carcontroller = currentCar.GetComponent<CarController3>();
@@ -335,9 +335,9 @@ public class GameData : MonoBehaviour
         {
             Debug.Log("CreateTheLevel enter 2");
 
-            GameObject temp;
-            temp = GameObject.FindGameObjectWithTag("level");
-            if (temp != null)
+            GameObject oldLevel;
+            oldLevel = GameObject.FindGameObjectWithTag("level");
+            if (oldLevel != null)
             {
                 Debug.Log("old level found");
 
@@ -346,13 +346,13 @@ public class GameData : MonoBehaviour
                 if (levelNames.Length <= currentLevel || mVideoRecordingMode == true)
                 {
                     int index = currentLevel % endlessLevelPrefabs.Length;
-                    var newLevelObject = Instantiate(endlessLevelPrefabs[index], temp.transform.position, temp.transform.rotation);
+                    var newLevelObject = Instantiate(endlessLevelPrefabs[index], oldLevel.transform.position, oldLevel.transform.rotation);
                     if (newLevelObject != null)
                     {
                         Debug.Log("new level instantiation successful");
-                        newLevelObject.transform.parent = temp.transform.parent;
-                        temp.SetActive(false);
-                        Destroy(temp);
+                        newLevelObject.transform.parent = oldLevel.transform.parent;
+                        oldLevel.SetActive(false);
+                        Destroy(oldLevel);
 
                         FindEternalStagesAndSetThem();
 
@@ -362,22 +362,22 @@ public class GameData : MonoBehaviour
                 }
                 else
                 {
-                    var glr = Resources.Load(levelNames[currentLevel], typeof(GameObject));
-                    var newLevelObject = glr != null ? Instantiate(glr, temp.transform.position, temp.transform.rotation) as GameObject : null;
+                    var levelResource = Resources.Load(levelNames[currentLevel], typeof(GameObject));
+                    var newLevelObject = levelResource != null ? Instantiate(levelResource, oldLevel.transform.position, oldLevel.transform.rotation) as GameObject : null;
                     // If the named resource does not load, "LevelCity_001" is used instead so the
                     // player still gets a level.
                     if (newLevelObject == null)
                     {
                         var backup = Resources.Load("LevelCity_001", typeof(GameObject));
-                        newLevelObject = Instantiate(backup, temp.transform.position, temp.transform.rotation) as GameObject;
+                        newLevelObject = Instantiate(backup, oldLevel.transform.position, oldLevel.transform.rotation) as GameObject;
                     }
 
                     if (newLevelObject != null)
                     {
                         Debug.Log("new level instantiation successful");
-                        newLevelObject.transform.parent = temp.transform.parent;
-                        temp.SetActive(false);
-                        Destroy(temp);
+                        newLevelObject.transform.parent = oldLevel.transform.parent;
+                        oldLevel.SetActive(false);
+                        Destroy(oldLevel);
 
                         FindNumberOfStagesAndSetThem();
 
@@ -855,13 +855,13 @@ public class GameData : MonoBehaviour
 
     public void SetCoinTargets()
     {
-        GameObject[] temp;
-        temp = GameObject.FindGameObjectsWithTag("coin");
-        // FindGameObjectsWithTag returns an empty array when there are no coins, so the target
+        GameObject[] coinObjects;
+        coinObjects = GameObject.FindGameObjectsWithTag("coin");
+        // FindGameObjectsWithTag returns an empty array when there are no coinObjects, so the target
         // becomes 0 and the stage counts as complete immediately.
-        if (temp != null)
+        if (coinObjects != null)
         {
-            currentStageCoinTarget = temp.Length;
+            currentStageCoinTarget = coinObjects.Length;
             collectedCoinsInStage = 0;
 
         }
@@ -926,10 +926,10 @@ public class GameData : MonoBehaviour
     {
         if (celebrationStand != null)
         {
-            var temp = celebrationStand.GetComponent<CelebrationStandHandler>();
-            if (temp != null)
+            var standHandler = celebrationStand.GetComponent<CelebrationStandHandler>();
+            if (standHandler != null)
             {
-                temp.SetCarUpgradeEffect();
+                standHandler.SetCarUpgradeEffect();
             }
         }
     }
@@ -938,10 +938,10 @@ public class GameData : MonoBehaviour
     {
         if (currentCar != null)
         {
-            var temp = currentCar.GetComponent<CarController3>();
-            if (temp != null)
+            var carController = currentCar.GetComponent<CarController3>();
+            if (carController != null)
             {
-                temp.StartUpgradeAnimationAndUpgradeCar();
+                carController.StartUpgradeAnimationAndUpgradeCar();
             }
         }
     }
