@@ -857,7 +857,7 @@ public class GameData : MonoBehaviour
     {
         GameObject[] coinObjects;
         coinObjects = GameObject.FindGameObjectsWithTag("coin");
-        // FindGameObjectsWithTag returns an empty array when there are no coinObjects, so the target
+        // FindGameObjectsWithTag returns an empty array when there are no coins, so the target
         // becomes 0 and the stage counts as complete immediately.
         if (coinObjects != null)
         {
