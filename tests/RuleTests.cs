@@ -256,7 +256,7 @@ public class RuleTests : GameTest
         sound.PlayCarhitSound();
         sound.PlayCarhitSound();
         Assert.True(Sound("carhit0").isPlaying && Sound("carhit1").isPlaying && !Sound("carhit2").isPlaying);
-        // An idle slot past the other layers' clips plays alone, each layer checked by its own count.
+        // An idle slot past the other layers' clips still plays: each layer is checked by its own count.
         var layers = new GameObject("layers").AddComponent<SoundController>();
         layers.engineIdleSFX = new[] { new AudioClip("idleA", 1f), new AudioClip("idleB", 1f) };
         layers.engineSFX = new[] { new AudioClip("engineA", 1f) };
